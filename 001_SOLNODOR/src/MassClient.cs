@@ -9,10 +9,6 @@ using System.Device.Location;
 
 namespace SOLNODOR
 {
-    public delegate void GeneralEventHandler(object sender, GeneralEventArgs e);
-    public delegate void TargetsEventHandler(object sender, TargetEventArgs e);
-    public delegate void StatusEventHandler(object sender, StatusEventArgs e);
-    public delegate void CameraFovEventHandler(object sender, CameraFovEventArgs e);
     /// <summary>
     /// MAS-Ass Client class
     /// </summary>

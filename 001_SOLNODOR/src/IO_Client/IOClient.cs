@@ -131,7 +131,7 @@ namespace IO_Client
         /// Several handlers may share one name. Each registration is kept and called in the order
         /// it was added.
         /// </summary>
-        public void on(string msg, Action<object> func)
+        public void on(string msg, Action<dynamic> func)
         {
             lock (ListenersSyncObject)
             {
