@@ -15,7 +15,7 @@ namespace MassCommon.Services.AlmelorApiMgr
         public event EventHandler<Alarm> ReceivedAlarm;
         public event EventHandler<Sensor> SensorChanged;
 
-        public bool IsConnected => AlmelorClient != null && AlmelorClient.status == ClientStatus.CONNECTED;
+        public bool IsConnected => AlmelorClient != null && AlmelorClient.status == ClientStatus.Connected;
         public MassClient AlmelorClient { get; set; }
         
         #endregion
@@ -29,7 +29,7 @@ namespace MassCommon.Services.AlmelorApiMgr
 
         public void Start(string address, uint port, string username, string password)
         {
-            if (AlmelorClient?.status == ClientStatus.CONNECTED)
+            if (AlmelorClient?.status == ClientStatus.Connected)
             {
                 Log.Debug("Attempted to Start when already started");
                 return;
@@ -58,7 +58,7 @@ namespace MassCommon.Services.AlmelorApiMgr
 
         public void Stop()
         {
-            if (AlmelorClient == null || AlmelorClient.status != ClientStatus.CONNECTED)
+            if (AlmelorClient == null || AlmelorClient.status != ClientStatus.Connected)
             {
                 Log.Debug("Attempted to Stop when stopped");
                 return;
@@ -91,14 +91,14 @@ namespace MassCommon.Services.AlmelorApiMgr
             switch (args.eventcode)
             {
                 // alarms
-                case GeneralEventCode.ALARM:
+                case GeneralEventCode.AlarmStateChanged:
                     Log.Debug("Received Alarm");
                     ReceivedAlarm?.Invoke(this, (Alarm) args.Data);
                     break;
 
                 // alarm zones
-                case GeneralEventCode.ADDED_ALARM_ZONE:
-                case GeneralEventCode.UPDATED_ALARM_ZONE:
+                case GeneralEventCode.AlarmZoneCreated:
+                case GeneralEventCode.AlarmZoneChanged:
                     Log.Debug("Alarm Zone Updated");
                     var alarmZone = (AlarmZone) args.Data;
                     if (_alarmZones.ContainsKey(alarmZone.UID))
@@ -110,7 +110,7 @@ namespace MassCommon.Services.AlmelorApiMgr
                         _alarmZones.Add(alarmZone.UID, alarmZone);
                     }
                     break;
-                case GeneralEventCode.REMOVED_ALARM_ZONE:
+                case GeneralEventCode.AlarmZoneRemoved:
                     Log.Debug("Alarm Zone Removed");
                     var removed = (AlarmZone) args.Data;
 
@@ -122,7 +122,7 @@ namespace MassCommon.Services.AlmelorApiMgr
                     break;
 
                 // sensors
-                case GeneralEventCode.SENSOR_STATE_CHANGED:
+                case GeneralEventCode.SensorStateChanged:
                     Log.Debug("Sensor State Changed");
                     var sensor = (Sensor) args.Data;
                     SensorChanged?.Invoke(this, sensor);
