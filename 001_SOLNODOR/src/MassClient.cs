@@ -122,11 +122,10 @@ namespace SOLNODOR
 
             ioClient.on("connection", (data) =>
             {
-                // Only a Disconnected client moves to Connected here; a client still marked
-                // Connecting after a reconnect keeps that status even though the Connected event
-                // is raised.
+                // A client that Connect or a drop left Connecting moves to Connected here.
                 switch(status)
                 {
+                    case (ClientStatus.Connecting):
                     case (ClientStatus.Disconnected):
                     {
                         status = ClientStatus.Connected;

@@ -17,7 +17,7 @@ namespace IO_Client
         private ConcurrentBag<String> msgList;
         private BackgroundWorker mainThread;
         private DateTime connectTime;
-        private static AutoResetEvent syncMsgEvent;
+        private AutoResetEvent syncMsgEvent;
         private string ServerAddress, username, password;
         private int ConnectionAttempts; 
         private bool Enable;
@@ -241,6 +241,9 @@ namespace IO_Client
             Thread.Sleep(3000);
             lock (SocketSyncObject)
             {
+                // A socket that a later connect has already replaced is left alone.
+                if (sender != socket)
+                    return;
                 if (Enable)
                 {
                     ConnectionAttempts++;
