@@ -87,6 +87,7 @@ namespace SOLNODOR
             sensors = new SensorList();
             sensors.SensorStateChanged += new EventHandler(sensorList_SensorStateChanged);
             sensors.SensorAdded += new EventHandler(sensorList_SensorAdded);
+            sensors.SensorRemoved += new EventHandler(sensorList_SensorRemoved);
 
             // Targets
 
@@ -419,6 +420,11 @@ namespace SOLNODOR
             RaiseGeneralEvent(GeneralEventCode.SensorCreated, sender);
         }
 
+        private void sensorList_SensorRemoved(object sender, EventArgs e)
+        {
+            RaiseGeneralEvent(GeneralEventCode.SensorRemoved, sender);
+        }
+
 
         /// <summary>
         /// Event handlers objects
@@ -588,9 +594,13 @@ namespace SOLNODOR
                         result = sensors.GetUID(name);
                         break;
                     }
+                case EntityType.Profile:
+                    {
+                        result = profiles.GetUID(name);
+                        break;
+                    }
             }
-            // Returns null for entity types other than AlarmZone and Sensor, or when the list
-            // lookup finds no match.
+            // Returns null when the list lookup finds no match.
             return result;
         }
 
@@ -615,6 +625,11 @@ namespace SOLNODOR
                     case EntityType.Sensor:
                         {
                             result = sensors.GetName(uid);
+                            break;
+                        }
+                    case EntityType.Profile:
+                        {
+                            result = profiles.GetName(uid);
                             break;
                         }
                 }

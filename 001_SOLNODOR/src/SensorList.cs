@@ -120,7 +120,9 @@ namespace SOLNODOR
 
                     foreach (string remove in removals)
                     {
+                        Sensor removed = this[remove];
                         Remove(remove);
+                        OnSensorRemoved(removed, EventArgs.Empty);
                     }
                     return true;
                 }
