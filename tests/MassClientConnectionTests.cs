@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using SOLNODOR;
@@ -13,16 +12,11 @@ namespace Tests
         {
             using (var site = new Site())
             {
-                var statuses = new List<StatusEventCode>();
-                var client = new MassClient(site.Address, Site.User, Site.Password);
-                site.Client = client;
-                client.StatusChangeEvent += (sender, e) => statuses.Add(e.eventcode);
-                client.GeneralEvent += (sender, e) => { lock (site.Events) site.Events.Add(e); };
-                client.Connect();
+                var client = site.Connect();
 
                 Site.Until(() => client.profiles.Count == 2 && client.alarmZones.Count == 2 && client.sensors.Count == 3);
                 Assert.Equal(ClientStatus.Connected, client.status);
-                Assert.Equal(StatusEventCode.Connected, Assert.Single(statuses));
+                Assert.Equal(StatusEventCode.Connected, Assert.Single(site.Statuses));
                 Assert.Equal(3, site.Seen(GeneralEventCode.SensorCreated).Count);
                 Assert.Equal(3, site.Seen(GeneralEventCode.SensorStateChanged).Count);
                 Assert.Equal(2, site.Seen(GeneralEventCode.AlarmZoneCreated).Count);
@@ -62,12 +56,11 @@ namespace Tests
                 Assert.Empty(client.sensors);
                 Assert.Empty(client.alarmZones);
 
-                var codes = new List<StatusEventCode>();
-                client.StatusChangeEvent += (sender, e) => codes.Add(e.eventcode);
+                var before = site.Statuses.Count;
                 client.Connect();
                 Site.Until(() => client.status == ClientStatus.Connected && client.sensors.Count == 3);
                 Thread.Sleep(3500);
-                Assert.Equal(StatusEventCode.Connected, Assert.Single(codes));
+                Assert.Equal(StatusEventCode.Connected, Assert.Single(site.Statuses.Skip(before)));
             }
         }
 
@@ -78,11 +71,9 @@ namespace Tests
             {
                 var client = site.Connect();
                 Site.Until(() => client.sensors.Count == 3);
-                var disconnected = false;
-                client.StatusChangeEvent += (sender, e) => disconnected |= e.eventcode == StatusEventCode.Disconnected;
 
                 site.Server.Stop();
-                Site.Until(() => disconnected);
+                Site.Until(() => site.Statuses.Contains(StatusEventCode.Disconnected));
                 Assert.Equal(ClientStatus.Connecting, client.status);
                 Assert.Empty(client.sensors);
 

@@ -46,8 +46,7 @@ namespace Tests
 
                 site.Push("['API.Cameras.UPD',[]]", () => site.Client.sensors.Count == 1);
                 site.Push("['API.Radars.UPD',[]]", () => site.Client.sensors.Count == 0);
-                Assert.True(site.Server.Push("['API.Targets.UPD.Main',[]]".Replace('\'', '"')));
-                Thread.Sleep(300);
+                site.Push("['API.Targets.UPD.Main',[]]");
                 Assert.Equal(1, updates);
             }
         }
@@ -58,8 +57,7 @@ namespace Tests
             using (var site = Connected())
             {
                 var before = site.Seen(GeneralEventCode.AlarmStateChanged).Count;
-                Assert.True(site.Server.Push("['API.Zone.UPD.Alarm',{'uid':'zone-2','name':'Yard','isAlarmed':null}]".Replace('\'', '"')));
-                Thread.Sleep(300);
+                site.Push("['API.Zone.UPD.Alarm',{'uid':'zone-2','name':'Yard','isAlarmed':null}]");
                 site.Push("['API.Zone.UPD.Alarm',{'uid':'zone-2','name':'Yard','isAlarmed':true,'alarmClass':4}]", () => site.Seen(GeneralEventCode.AlarmStateChanged).Count > before);
                 Thread.Sleep(100);
                 var alarm = (Alarm)site.Seen(GeneralEventCode.AlarmStateChanged).Skip(before).Single().Data;

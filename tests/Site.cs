@@ -19,6 +19,7 @@ namespace Tests
         public const string User = "operator", Password = "secret";
         public readonly int Port;
         public readonly List<GeneralEventArgs> Events = new List<GeneralEventArgs>();
+        public readonly List<StatusEventCode> Statuses = new List<StatusEventCode>();
         public TrackingServer Server;
         public MassClient Client;
 
@@ -44,6 +45,7 @@ namespace Tests
         {
             Client = new MassClient(Address, User, password);
             Client.GeneralEvent += (sender, e) => { lock (Events) Events.Add(e); };
+            Client.StatusChangeEvent += (sender, e) => { lock (Statuses) Statuses.Add(e.eventcode); };
             Client.Connect();
             return Client;
         }
@@ -53,11 +55,17 @@ namespace Tests
             lock (Events) return Events.Where(e => e.eventcode == code).ToList();
         }
 
-        /// <summary>Sends a line to every client and waits until the client has handled it</summary>
-        public void Push(string line, Func<bool> handled)
+        /// <summary>
+        /// Sends a line to every client and waits until the client has handled it; a line that
+        /// should change nothing gets a moment instead
+        /// </summary>
+        public void Push(string line, Func<bool> handled = null)
         {
             Assert.True(Server.Push(line.Replace('\'', '"')));
-            Until(handled);
+            if (handled == null)
+                Thread.Sleep(300);
+            else
+                Until(handled);
         }
 
         public static void Until(Func<bool> condition, int seconds = 10)

@@ -50,7 +50,7 @@ namespace MassServer
             {
                 if (JToken.Parse(line) is JArray array && array.Count == 2 && array[0].Type == JTokenType.String)
                 {
-                    server.WebSocketServices["/"].Sessions.Broadcast(line);
+                    Broadcast(line);
                     return true;
                 }
             }
@@ -61,9 +61,14 @@ namespace MassServer
             return false;
         }
 
-        private void Broadcast(string name, JToken payload)
+        private void Broadcast(string line)
         {
-            server.WebSocketServices["/"].Sessions.Broadcast(new JArray(name, payload).ToString(Formatting.None));
+            server.WebSocketServices["/"].Sessions.Broadcast(line);
+        }
+
+        private static string Message(string name, JToken payload)
+        {
+            return new JArray(name, payload).ToString(Formatting.None);
         }
 
         private void Handle(Session session, string name, JToken payload)
@@ -86,23 +91,23 @@ namespace MassServer
                         if (site["profiles"]["Profiles"].Any(p => (string)p["uid"] == (string)payload))
                         {
                             site["profiles"]["ActiveProfile"] = (string)payload;
-                            Broadcast("API.Profile.UPD", site["profiles"]);
+                            Broadcast(Message("API.Profile.UPD", site["profiles"]));
                         }
                         break;
                     case "API.Cameras.SET.autoTrack":
                         foreach (var each in site["cameras"])
                             each["autoTrack"] = (bool)payload["value"];
-                        Broadcast(name, new JObject { ["value"] = (bool)payload["value"] });
+                        Broadcast(Message(name, new JObject { ["value"] = (bool)payload["value"] }));
                         break;
                     case "API.Camera.SET.autoTrack":
                         if (camera == null)
                             break;
                         camera["autoTrack"] = (bool)payload["value"];
-                        Broadcast("API.Cameras.UPD.autoTrack", new JArray(new JObject { ["uid"] = camera["uid"], ["value"] = camera["autoTrack"] }));
+                        Broadcast(Message("API.Cameras.UPD.autoTrack", new JArray(new JObject { ["uid"] = camera["uid"], ["value"] = camera["autoTrack"] })));
                         break;
                     case "API.Camera.MoveManual":
                         if (camera != null)
-                            Broadcast("API.Camera.UPD.View", TurnTowards(camera, (double)payload["pos"]["lat"], (double)payload["pos"]["lng"]));
+                            Broadcast(Message("API.Camera.UPD.View", TurnTowards(camera, (double)payload["pos"]["lat"], (double)payload["pos"]["lng"])));
                         break;
                 }
             }
@@ -161,7 +166,7 @@ namespace MassServer
 
             public void Emit(string name, JToken payload)
             {
-                Send(new JArray(name, payload).ToString(Formatting.None));
+                Send(Message(name, payload));
             }
         }
     }

@@ -128,10 +128,10 @@ namespace VxSdkNet
         {
             lock (Backends)
             {
-                if (!Backends.TryGetValue(host + ":" + port, out backend))
+                if (!Backends.TryGetValue(Key(host, port), out backend))
                 {
                     backend = new Backend();
-                    Backends.Add(host + ":" + port, backend);
+                    Backends.Add(Key(host, port), backend);
                 }
             }
             lock (backend)
@@ -243,7 +243,7 @@ namespace VxSdkNet
             List<VXSystem> receivers;
             lock (Backends)
             {
-                if (!Backends.TryGetValue(host + ":" + port, out var backend))
+                if (!Backends.TryGetValue(Key(host, port), out var backend))
                     return;
                 lock (backend)
                 {
@@ -251,6 +251,11 @@ namespace VxSdkNet
                 }
             }
             receivers.ForEach(s => s.InternalEvent?.Invoke(new InternalEvent { Type = type }));
+        }
+
+        private static string Key(string host, int port)
+        {
+            return host + ":" + port;
         }
 
         public void Dispose()
