@@ -59,10 +59,23 @@ namespace Tests
                 var before = site.Seen(GeneralEventCode.AlarmStateChanged).Count;
                 site.Push("['API.Zone.UPD.Alarm',{'uid':'zone-2','name':'Yard','isAlarmed':null}]");
                 site.Push("['API.Zone.UPD.Alarm',{'uid':'zone-2','name':'Yard','isAlarmed':true,'alarmClass':4}]", () => site.Seen(GeneralEventCode.AlarmStateChanged).Count > before);
-                Thread.Sleep(100);
                 var alarm = (Alarm)site.Seen(GeneralEventCode.AlarmStateChanged).Skip(before).Single().Data;
                 Assert.Equal("zone-2", alarm.UID);
                 Assert.Equal((int)Alarm.Classification.Car, alarm.AlarmClass);
+            }
+        }
+
+        [Fact]
+        public void MessagesPushedBackToBackAreHandledInOrder()
+        {
+            using (var site = Connected())
+            {
+                var before = site.Seen(GeneralEventCode.AlarmStateChanged).Count;
+                var sent = Enumerable.Range(0, 50).Select(i => (int?)(i % 7)).ToList();
+                foreach (var alarmClass in sent)
+                    Assert.True(site.Server.Push("[\"API.Zone.UPD.Alarm\",{\"uid\":\"zone-2\",\"name\":\"Yard\",\"isAlarmed\":true,\"alarmClass\":" + alarmClass + "}]"));
+                Site.Until(() => site.Seen(GeneralEventCode.AlarmStateChanged).Count == before + sent.Count);
+                Assert.Equal(sent, site.Seen(GeneralEventCode.AlarmStateChanged).Skip(before).Select(e => ((Alarm)e.Data).AlarmClass));
             }
         }
 

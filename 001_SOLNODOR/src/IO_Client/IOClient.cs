@@ -14,7 +14,7 @@ namespace IO_Client
         private WebSocket socket;
         private Dictionary<string, List<Action<Object>>> listeners;
         private readonly Mutex ListenersSyncObject, SocketSyncObject;
-        private ConcurrentBag<String> msgList;
+        private ConcurrentQueue<String> msgList;
         private BackgroundWorker mainThread;
         private DateTime connectTime;
         private AutoResetEvent syncMsgEvent;
@@ -31,7 +31,7 @@ namespace IO_Client
 
             mainThread = new BackgroundWorker();
             mainThread.DoWork += MainThreadFunction;
-            msgList = new ConcurrentBag<string>();
+            msgList = new ConcurrentQueue<string>();
             syncMsgEvent = new AutoResetEvent(false);
 
 
@@ -52,7 +52,7 @@ namespace IO_Client
                     // message name.
                     while (msgList.Count > 0)
                     {
-                        if (msgList.TryTake(out message))
+                        if (msgList.TryDequeue(out message))
                         {
                             dynamic notification = JArray.Parse(message);
                             NotifyListeners(notification);
@@ -264,7 +264,7 @@ namespace IO_Client
 
         private void websocket_MessageReceived(object sender, MessageEventArgs e)
         {
-            msgList.Add(e.Data);
+            msgList.Enqueue(e.Data);
             syncMsgEvent.Set();
         }
 
@@ -288,7 +288,7 @@ namespace IO_Client
             while (!msgList.IsEmpty)
             {
                 string item;
-                msgList.TryTake(out item);
+                msgList.TryDequeue(out item);
             }
 
         }
