@@ -40,6 +40,7 @@ namespace Tests
             Assert.Equal(10, Utils.AlmelorSeverityToVx(0));
             Assert.Equal(1, Utils.AlmelorSeverityToVx(100));
             Assert.Equal(6, Utils.AlmelorSeverityToVx(50));
+            Assert.Equal(5, Utils.AlmelorSeverityToVx(57));
         }
     }
 }

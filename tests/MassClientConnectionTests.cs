@@ -55,6 +55,8 @@ namespace Tests
                 Site.Until(() => client.status == ClientStatus.Disconnected);
                 Assert.Empty(client.sensors);
                 Assert.Empty(client.alarmZones);
+                client.Disconnect();
+                Assert.Equal(ClientStatus.Disconnected, client.status);
 
                 var before = site.Statuses.Count;
                 client.Connect();

@@ -135,6 +135,9 @@ namespace Tests
                 Assert.False(site.Client.CameraTrackingSet("nope", true));
                 Assert.True(site.Client.CameraTrackingSet("cam-1", true));
                 Site.Until(() => ((Camera)site.Client.sensors["cam-1"]).Tracking);
+                site.Push("['API.Cameras.UPD.autoTrack',[{'uid':'cam-9','value':true}]]");
+                Assert.True(site.Client.CameraTrackingSet("cam-1", false));
+                Site.Until(() => !((Camera)site.Client.sensors["cam-1"]).Tracking);
 
                 Assert.True(site.Client.AllCamerasTrackingSet(false));
                 Site.Until(() => cameras.All(c => !c.Tracking));

@@ -66,7 +66,7 @@ namespace Tests
         }
 
         [Fact]
-        public void UnchangedZoneRaisesNoEvent()
+        public void ZoneRaisesChangedOnlyWhenItChanges()
         {
             var zones = new AlarmZoneList();
             var events = 0;
@@ -78,6 +78,13 @@ namespace Tests
             json = new JArray(Site("zones", 0), Site("zones", 1));
             Assert.True(zones.Parse(ref json));
             Assert.Equal(2, events);
+
+            var alarmed = Site("zones", 1);
+            alarmed["alarmedClass"] = 2;
+            json = new JArray(Site("zones", 0), alarmed);
+            Assert.True(zones.Parse(ref json));
+            Assert.Equal(3, events);
+            Assert.Equal(2, zones["zone-2"].AlarmedClass);
         }
     }
 }

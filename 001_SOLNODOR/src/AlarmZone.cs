@@ -65,8 +65,7 @@ namespace SOLNODOR
 		}
 
 		/// <summary>
-		/// Compares Enabled, Geometry, Name and Alarm only; UID and AlarmedClass never affect the
-		/// result.
+		/// Compares Enabled, Geometry, Name, Alarm and AlarmedClass; UID never affects the result.
 		/// </summary>
 		internal bool Equals(ref AlarmZone alarmZone)
 		{
@@ -78,6 +77,8 @@ namespace SOLNODOR
 			if (Name != alarmZone.Name)
 				ret = false;
 			if (!Alarm.Equals(alarmZone.Alarm))
+				ret = false;
+			if (AlarmedClass != alarmZone.AlarmedClass)
 				ret = false;
 
 			return ret;

@@ -531,11 +531,13 @@ namespace SOLNODOR
         {
             try
             {
+                // A client that is already disconnected, or was never connected, has no socket
+                // whose close would move it on from Disconnecting, so it is left as it is.
+                if (status == ClientStatus.Disconnected)
+                    return;
                 // The status is set before close so that the disconnect handler settles on
                 // Disconnected and does not treat the close as a drop.
                 status = ClientStatus.Disconnecting;
-                // If Connect was never called, ioClient is null and the exception is logged here;
-                // the status stays Disconnecting, which then blocks Connect.
                 ioClient.close();
                 clearAll();
             }

@@ -44,8 +44,8 @@ namespace MassCommon
         public static int AlmelorSeverityToVx(int navSeverity)
         {
             // scale NavSeverity down to a value on a scale of 10
-            var tmp = (ushort) (navSeverity / 100D * 10D);
-            tmp = (ushort) Math.Round(tmp * 1D);
+            var scaled = navSeverity / 100D * 10D;
+            var tmp = (ushort) Math.Round(scaled, MidpointRounding.AwayFromZero);
 
             // clamp the value between 1 (least urgent) and 10 (most urgent)
             tmp = (ushort) Math.Min(tmp, (ushort) 10);

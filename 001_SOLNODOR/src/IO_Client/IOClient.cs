@@ -49,13 +49,21 @@ namespace IO_Client
                     var message = String.Empty;
                     // Drains everything queued, since one Set can stand for several received
                     // messages. Each message must be a JSON array whose first element is the
-                    // message name.
+                    // message name; one that is not, or whose listener throws, is reported as a
+                    // debug message and the loop goes on.
                     while (msgList.Count > 0)
                     {
                         if (msgList.TryDequeue(out message))
                         {
-                            dynamic notification = JArray.Parse(message);
-                            NotifyListeners(notification);
+                            try
+                            {
+                                dynamic notification = JArray.Parse(message);
+                                NotifyListeners(notification);
+                            }
+                            catch (Exception ex)
+                            {
+                                SendDebugMsg(ex.Message);
+                            }
                         }
                     }
                 }
@@ -154,7 +162,7 @@ namespace IO_Client
             lock (SocketSyncObject)
             {
                 Enable = false;
-                if (socket.IsAlive)
+                if (socket != null && socket.IsAlive)
                 {
                     socket.CloseAsync(CloseStatusCode.Normal);
                 }

@@ -170,7 +170,7 @@ namespace MassCommon.Services.VxApi
         {
             if (_loginForeverCts != null)
             {
-                _loginForeverCts.Cancel();
+                _loginForeverCts?.Cancel();
                 await _loginForeverTask;
             }
 
@@ -252,7 +252,7 @@ namespace MassCommon.Services.VxApi
 
                 // get a list of all situations of type x
                 var serSituations = await Run(() => _system.GetSituations(filters));
-                var serSituation = serSituations.FirstOrDefault();
+                var serSituation = serSituations?.FirstOrDefault();
 
                 // we didn't get a result
                 if (serSituation == null)
@@ -281,7 +281,7 @@ namespace MassCommon.Services.VxApi
                     {
                         // retry
                         serSituations = await Run(() => _system.GetSituations(filters));
-                        serSituation = serSituations.FirstOrDefault();
+                        serSituation = serSituations?.FirstOrDefault();
                     }
                     else
                     {
@@ -422,8 +422,8 @@ namespace MassCommon.Services.VxApi
 
             // find the private data object created by our user
             var dataObjDict = await Run(() => _system.GetDataObjects(null));
-            return dataObjDict.FirstOrDefault(obj =>
-                obj.ClientType == id && obj.OwnerName.IsValid() && obj.OwnerName == currentUser.Name);
+            return dataObjDict?.FirstOrDefault(obj =>
+                obj.ClientType == id && obj.OwnerName.IsValid() && obj.OwnerName == currentUser?.Name);
         }
         
         private async Task<bool> TestConnection()
@@ -478,6 +478,12 @@ namespace MassCommon.Services.VxApi
                 catch (Exception e)
                 {
                     Log.Error(e, "Threw while executing a VXSDK call");
+
+                    // a login call's failure goes on to Login, so that it never reads as a result
+                    if (force)
+                    {
+                        throw;
+                    }
                 }
                 finally
                 {
