@@ -168,9 +168,11 @@ namespace MassCommon.Services.VxApi
         /// <returns></returns>
         public async Task Logout()
         {
-            if (_loginForeverCts != null)
+            // copied first, since the retry task clears the field when it ends
+            var loginForeverCts = _loginForeverCts;
+            if (loginForeverCts != null)
             {
-                _loginForeverCts?.Cancel();
+                loginForeverCts.Cancel();
                 await _loginForeverTask;
             }
 
