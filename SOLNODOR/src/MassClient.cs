@@ -10,7 +10,7 @@ using System.Device.Location;
 namespace SOLNODOR
 {
     /// <summary>
-    /// MAS-Ass Client class
+    /// MASS Client class
     /// </summary>
     
 
@@ -97,8 +97,8 @@ namespace SOLNODOR
 
             alarmZones = new AlarmZoneList();
             alarmZones.AlarmZoneCreated += new EventHandler(zoneList_AlarmZoneCreated);
-            alarmZones.AlarmZoneRemoved += new EventHandler(areaList_AreaRemoved);
-            alarmZones.AlarmZoneChanged += new EventHandler(areaList_AreaChanged);
+            alarmZones.AlarmZoneRemoved += new EventHandler(zoneList_AlarmZoneRemoved);
+            alarmZones.AlarmZoneChanged += new EventHandler(zoneList_AlarmZoneChanged);
 
             // Profiles
 
@@ -186,8 +186,7 @@ namespace SOLNODOR
             });
 
 
-            ioClient.on("debug", (data
-                ) =>
+            ioClient.on("debug", (data) =>
             {
                 string str = "ioClient: debug | {0}";
                 logger.WriteMessage(this, string.Format(str, data), LogLevel.PortDebug);
@@ -255,9 +254,7 @@ namespace SOLNODOR
             
             // Zone list
 
-            ioClient.on("API.Zones.UPD", (data
-
-                ) =>
+            ioClient.on("API.Zones.UPD", (data) =>
             {
                 if (alarmZones.Parse(ref data))
                 {
@@ -294,7 +291,7 @@ namespace SOLNODOR
                     string uid = device.uid;
                     bool vl = (bool)device.value;
 
-                    ((sensors[uid] as Camera)).Tracking = vl;
+                    (sensors[uid] as Camera).Tracking = vl;
                 }
             });
 
@@ -309,7 +306,7 @@ namespace SOLNODOR
                 {
                     if (sensor.Value.Type == SensorType.Camera)
                     {
-                        ((sensor.Value as Camera)).Tracking = vl;
+                        (sensor.Value as Camera).Tracking = vl;
                     }
                 }
             });
@@ -383,11 +380,11 @@ namespace SOLNODOR
             }
         }
 
-        private void areaList_AreaRemoved(object sender, EventArgs e)
+        private void zoneList_AlarmZoneRemoved(object sender, EventArgs e)
         {
             RaiseGeneralEvent(GeneralEventCode.AlarmZoneRemoved, sender);
         }
-        private void areaList_AreaChanged(object sender, EventArgs e)
+        private void zoneList_AlarmZoneChanged(object sender, EventArgs e)
         {
             RaiseGeneralEvent(GeneralEventCode.AlarmZoneChanged, sender);
         }
@@ -450,7 +447,7 @@ namespace SOLNODOR
         /// <summary>
         ///  API requests
         /// </summary>
-        private void RequestRefrash()
+        private void RequestRefresh()
         {
             ioClient.emit("API.Refresh", null);
         }

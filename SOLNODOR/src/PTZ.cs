@@ -7,6 +7,6 @@ namespace SOLNODOR
     {
         public double Pan { get; set; }
         public double Tilt { get; set; }
-        public double zoom { get; set; }
+        public double Zoom { get; set; }
     }
 }

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 namespace SOLNODOR
 {
     /// <summary>
-    /// S·ervice profile 服务配置文件类 表示 MASS 中可能被连接的配置文件和 uid
+    /// Service profile 服务配置文件类 表示 MASS 中可能被连接的配置文件和 uid
     /// </summary>
     public class Profile
     {

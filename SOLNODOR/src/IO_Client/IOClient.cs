@@ -147,10 +147,10 @@ namespace IO_Client
                 {
                     listeners.Add(msg, new List<Action<object>>());
                 }
-                List<Action<Object>> msgList;
-                if (listeners.TryGetValue(msg, out msgList))
+                List<Action<Object>> funcs;
+                if (listeners.TryGetValue(msg, out funcs))
                 {
-                    msgList.Add(func);
+                    funcs.Add(func);
                 }
             }
         }
@@ -283,10 +283,10 @@ namespace IO_Client
             string msg = message[0];
             lock (ListenersSyncObject)
             { 
-                List<Action<Object>> msgList;
-                if (listeners.TryGetValue(msg, out msgList))
+                List<Action<Object>> funcs;
+                if (listeners.TryGetValue(msg, out funcs))
                 {
-                    msgList.ForEach(func => func(message[1]));
+                    funcs.ForEach(func => func(message[1]));
                 }
             }
         }
