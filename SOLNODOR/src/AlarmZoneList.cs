@@ -86,8 +86,7 @@ namespace SOLNODOR
                     // Entries of any other type are ignored.
                     if (conf.type == "alarmZone")
                     {
-                        dynamic config = conf;
-                        AlarmZone.Parse(config, out AlarmZone newConfig);
+                        AlarmZone.Parse(conf, out AlarmZone newConfig);
                         // A zone that failed to parse is skipped and, if it was stored before, is
                         // removed later as absent.
                         if (newConfig != null)

@@ -192,10 +192,7 @@ namespace SOLNODOR
 
         public string ToString(bool summary = false)
         {
-            string bitResult = string.Empty;
-
-           
-            bitResult = "BIT result: \n";
+            string bitResult = "BIT result: \n";
 
             // The summary form shows only the active faults and skips the measurements.
             if (summary)
@@ -256,12 +253,12 @@ namespace SOLNODOR
 
         }
        
-            /// <summary>
-            /// Each value is the bit position in BitField.Data and the index into BitCountData. The
-            /// names must stay in value order 0..n-1, since BitField pairs the i-th name with
-            /// offset i.
-            /// </summary>
-            public enum BitFieldEnum
+        /// <summary>
+        /// Each value is the bit position in BitField.Data and the index into BitCountData. The
+        /// names must stay in value order 0..n-1, since BitField pairs the i-th name with
+        /// offset i.
+        /// </summary>
+        public enum BitFieldEnum
         {
             Jamming = 0,
             Current = 1,
@@ -292,7 +289,7 @@ namespace SOLNODOR
                 Data = 0;
 
                 string[] names = Enum.GetNames(typeof(BitFieldEnum));
-                int count = Enum.GetNames(typeof(BitFieldEnum)).Length;
+                int count = names.Length;
                 // Room for one count per bit of the 32-bit Data, even though only the enum's bits
                 // get a BitEventType.
                 CountData = new byte[32];
@@ -340,8 +337,7 @@ namespace SOLNODOR
 
                 public override string ToString()
                 {
-                    string eventInfo = string.Empty;
-                    eventInfo = "Event Name: " + name + "\t";
+                    string eventInfo = "Event Name: " + name + "\t";
                     eventInfo += "Active: " + active.ToString() + "\t";
                     eventInfo += "Count: " + count.ToString();
 
@@ -403,15 +399,15 @@ namespace SOLNODOR
                 if (Error)
                 {
                     Parse();
-                    string Error = string.Empty;
+                    string activeEvents = string.Empty;
 
                     foreach (BitEventType x in bits)
                     {
                         // Only active events are listed, one per line.
-                        Error += x.Active ? (x.ToString() + "\n") : "";
+                        activeEvents += x.Active ? (x.ToString() + "\n") : "";
                     }
 
-                    return Error;
+                    return activeEvents;
 
                 }
                 return "No Error";

@@ -97,12 +97,12 @@ namespace SOLNODOR
             this.Tail = new List<GeoCoordinate>();
         }
 
-            /// <summary>
-            /// Builds a Target from one server JSON object. On any missing field or failed cast the
-            /// out value is null, so callers must check for null before using it.
-            /// </summary>
-            internal static void Parse(dynamic json, out Target tmp_track)
-            {
+        /// <summary>
+        /// Builds a Target from one server JSON object. On any missing field or failed cast the
+        /// out value is null, so callers must check for null before using it.
+        /// </summary>
+        internal static void Parse(dynamic json, out Target tmp_track)
+        {
             
             try
             {
@@ -153,7 +153,7 @@ namespace SOLNODOR
 
 
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 
                 tmp_track = null;

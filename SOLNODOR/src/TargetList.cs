@@ -28,7 +28,7 @@ namespace SOLNODOR
                 }
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -38,10 +38,9 @@ namespace SOLNODOR
         {
             try
             {
-                Boolean tmp_track = Remove(uid);
-                return tmp_track;
+                return Remove(uid);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -69,7 +68,7 @@ namespace SOLNODOR
                 }
                 activeTargets = Keys.ToList();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 activeTargets = null;
             }
