@@ -45,15 +45,15 @@ namespace MassCommon
         {
             // scale NavSeverity down to a value on a scale of 10
             var scaled = navSeverity / 100D * 10D;
-            var tmp = (ushort) Math.Round(scaled, MidpointRounding.AwayFromZero);
+            var severity = (ushort) Math.Round(scaled, MidpointRounding.AwayFromZero);
 
             // clamp the value between 1 (least urgent) and 10 (most urgent)
-            tmp = (ushort) Math.Min(tmp, (ushort) 10);
-            tmp = (ushort) Math.Max(tmp, (ushort) 1);
+            severity = Math.Min(severity, (ushort) 10);
+            severity = Math.Max(severity, (ushort) 1);
 
             // VX lowers numerically as urgency rises
-            tmp = (ushort) (11 - tmp);
-            return tmp;
+            severity = (ushort) (11 - severity);
+            return severity;
         }
     }
 }
